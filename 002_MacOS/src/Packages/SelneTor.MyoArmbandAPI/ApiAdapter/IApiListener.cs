@@ -1,0 +1,20 @@
+namespace SelneTor.MyoArmbandAPI.ApiAdapter
+{
+    // What a platform's bridge reports back; each armband's report names it by its device id.
+    public interface IApiListener
+    {
+        void OnDeviceFound(string deviceName, ulong deviceAddress);
+
+        void OnDeviceScanFinished();
+
+        void OnBatteryLevelUpdated(string deviceId, int batteryLevel);
+
+        void OnConnectionStateChanged(string deviceId, int connectionState);
+
+        void OnIMUDataReceived(string deviceId, int w, int x, int y, int z, int ax, int ay, int az, int gx, int gy, int gz);
+
+        void OnEMGDataReceived(string deviceId, int channel, sbyte[] data);
+
+        void OnClassifierEventReceived(string deviceId, int eventType, int pose);
+    }
+}

@@ -1,0 +1,7 @@
+namespace SelneTor.MyoArmbandAPI.Armband
+{
+    public enum EEmgResolution : byte
+    {
+        Bit8 = 0
+    }
+}

@@ -1,0 +1,8 @@
+namespace SelneTor.MyoArmbandAPI.Armband
+{
+    public enum ESleepMode : byte
+    {
+        Normal = 0,
+        Deep = 1
+    }
+}
