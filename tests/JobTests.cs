@@ -35,13 +35,17 @@ public class JobTests
     [Fact]
     public void ChoosingNoneTurnsConnectOffAndChoosingAnArmbandSelectsIt()
     {
-        var s = new HostSession("", "click Scan", "wait 1", "choose Devices 0", "click Connect", "choose Devices 2", "click Connect", "wait 0.5");
+        var s = new HostSession("", "click Scan", "wait 1", "choose Devices 0", "click Connect", "choose Devices 2", "click Connect", "wait 0.5",
+            "choose Devices 1", "wait 0.5", "choose Devices 2", "click Connect", "wait 0.5", "choose Devices 0", "wait 0.5");
 
         Assert.Contains("  Connect: off\n", s.Shown[3]);
         Assert.Equal("", s.Shown[4]);
         Assert.Contains("  Connect: on\n", s.Shown[5]);
-        Assert.Equal("Myo Right", s.Last("Name"));
+        Assert.Contains("  Name: Myo Right\n", s.Shown[7]);
         Assert.Equal(0, s.Count("Connect " + ID));
+        // Another choice while connected: the disconnect, reported later, releases the armband that was connected.
+        Assert.Equal(2, s.Count("SetSleepMode c0ffee000002 0"));
+        Assert.Equal(0, s.ExitCode);
     }
 
     [Fact]

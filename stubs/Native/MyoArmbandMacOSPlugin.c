@@ -198,13 +198,25 @@ bool MyoArmbandMacOSPluginAdapter_Connect(const char *deviceId)
     return true;
 }
 
+/* CoreBluetooth reports a disconnection later, from a thread of its own. */
+static void *reportDisconnected(void *arg)
+{
+    Armband *a = arg;
+    sleepFor(200000000L);
+    onConnectionStateChanged(a->id, DISCONNECTED);
+    return NULL;
+}
+
 bool MyoArmbandMacOSPluginAdapter_Disconnect(const char *deviceId)
 {
+    pthread_t thread;
     Armband *a = armband(deviceId, false);
     say("Disconnect %s", deviceId);
     if (!a) return false;
     stopStream(a);
-    setState(a, DISCONNECTED);
+    a->state = DISCONNECTED;
+    if (pthread_create(&thread, NULL, reportDisconnected, a) != 0) return false;
+    pthread_detach(thread);
     return true;
 }
 

@@ -7,6 +7,7 @@ using UnityEngine;
 public class DeviceManager : MonoBehaviour
 {
     private MyoArmband _selectedArmband;
+    private MyoArmband _connectedArmband;
 
     public event Action<DeviceScanResult> OnDeviceFound;
     public event Action OnDeviceScanFinished;
@@ -53,6 +54,7 @@ public class DeviceManager : MonoBehaviour
     {
         if (_selectedArmband != null)
         {
+            _connectedArmband = _selectedArmband;
             _selectedArmband.OnBatteryLevelUpdated += _selectedArmband_OnBatteryLevelUpdated;
             _selectedArmband.OnConnectionStateChanged += connectionStateChangedCallback;
             _selectedArmband.OnEmgDataReceived += emgDataReceived;
@@ -101,20 +103,20 @@ public class DeviceManager : MonoBehaviour
 
         if(connectionState == EConnectionState.Disconnected)
         {
-            SelectedArmband.OnBatteryLevelUpdated -= _selectedArmband_OnBatteryLevelUpdated;
-            SelectedArmband.OnConnectionStateChanged -= connectionStateChangedCallback;
-            SelectedArmband.OnEmgDataReceived -= emgDataReceived;
-            SelectedArmband.OnClassifierEventReceived -= classifierEventReceived;
+            _connectedArmband.OnBatteryLevelUpdated -= _selectedArmband_OnBatteryLevelUpdated;
+            _connectedArmband.OnConnectionStateChanged -= connectionStateChangedCallback;
+            _connectedArmband.OnEmgDataReceived -= emgDataReceived;
+            _connectedArmband.OnClassifierEventReceived -= classifierEventReceived;
         } else if(connectionState == EConnectionState.Connected)
         {
             // Set to normal sleep mode
-            SelectedArmband.SetSleepMode(ESleepMode.Normal);
+            _connectedArmband.SetSleepMode(ESleepMode.Normal);
 
             // EMG-processed signal filtered + rectified + envelope (fastest rate: 200 Hz)
-            SelectedArmband.EmgMode = EEmgMode.EmgProcessed;
+            _connectedArmband.EmgMode = EEmgMode.EmgProcessed;
 
             // 8-Bit resolution
-            SelectedArmband.EmgResolution = EEmgResolution.Bit8;
+            _connectedArmband.EmgResolution = EEmgResolution.Bit8;
         }
 
         Debug.Log("Notify on connection state changed listeners...");
