@@ -84,7 +84,7 @@ namespace SelneTor.MyoArmbandAPI.MacOS
 			Marshal.Copy(data, bytes, 0, length);
 			
 			sbyte[] emg = new sbyte[length];
-			Buffer.BlockCopy((Array)bytes, 0, (Array)emg, 0, length);
+			Buffer.BlockCopy(bytes, 0, emg, 0, length);
 			apiCallback?.OnEMGDataReceived(deviceId, channel, emg);
         }
 
