@@ -233,9 +233,9 @@ bool MyoArmbandMacOSPluginAdapter_SetModes(const char *deviceId, uint8_t imuCode
     return true;
 }
 
-bool MyoArmbandMacOSPluginAdapter_SetEmgResolution(const char *deviceId, uint8_t channels)
+bool MyoArmbandMacOSPluginAdapter_SetEmgResolution(const char *deviceId, uint8_t resolutionCode)
 {
-    say("SetEmgResolution %s %d", deviceId, channels);
+    say("SetEmgResolution %s %d", deviceId, resolutionCode);
     return armband(deviceId, false) != NULL;
 }
 

@@ -17,7 +17,7 @@ namespace SelneTor.MyoArmbandAPI.ApiAdapter
 
         bool SetModes(string deviceId, byte imuCode, byte emgCode, byte classifierCode);
 
-        bool SetEmgResolution(string deviceId, byte channels);
+        bool SetEmgResolution(string deviceId, byte resolutionCode);
 
         bool UpdateBatteryLevel(string deviceId);
 

@@ -43,7 +43,7 @@ namespace SelneTor.MyoArmbandAPI.MacOS
 
         [DllImport(NATIVE_LIB)]
         [return: MarshalAs(UnmanagedType.I1)]
-        static extern bool MyoArmbandMacOSPluginAdapter_SetEmgResolution([MarshalAs(UnmanagedType.LPStr)]string deviceId, byte channels);
+        static extern bool MyoArmbandMacOSPluginAdapter_SetEmgResolution([MarshalAs(UnmanagedType.LPStr)]string deviceId, byte resolutionCode);
 
         [DllImport(NATIVE_LIB)]
         [return: MarshalAs(UnmanagedType.I1)]
@@ -100,9 +100,9 @@ namespace SelneTor.MyoArmbandAPI.MacOS
             return MyoArmbandMacOSPluginAdapter_SetModes(deviceId, imuCode, emgCode, classifierCode);
         }
 
-        bool IApiAdapter.SetEmgResolution(string deviceId, byte channels)
+        bool IApiAdapter.SetEmgResolution(string deviceId, byte resolutionCode)
         {
-            return MyoArmbandMacOSPluginAdapter_SetEmgResolution(deviceId, channels);
+            return MyoArmbandMacOSPluginAdapter_SetEmgResolution(deviceId, resolutionCode);
         }
 
         bool IApiAdapter.UpdateBatteryLevel(string deviceId)
